@@ -1,0 +1,66 @@
+/*
+ * Wraps an outcome as a success flag, a value and a message. The untyped Result derives from
+ * Result<object>, and implicit conversions let code return a raw value or an untyped Result where
+ * a typed one is expected. IsFailure mirrors IsSuccess and is kept out of JSON.
+ */
+using System.Text.Json.Serialization;
+
+namespace Dorvatix.AiAssistant;
+
+public record Result : Result<object>
+{
+    public static Result Success() => new() { IsSuccess = true };
+
+    public static Result<TValue> Success<TValue>(TValue value) => new(value) { IsSuccess = true };
+
+    public static new Result Failure(string message) => new() { IsSuccess = false, Message = message };
+}
+
+public record Result<T> : IResult
+{
+    private readonly T _data;
+    private readonly string _message;
+
+    public Result()
+    {
+    }
+
+    public Result(T data) => Data = data;
+
+    public T Data
+    {
+        get => _data;
+        init => _data = value;
+    }
+
+    public bool IsSuccess { get; init; }
+
+    [JsonIgnore]
+    public bool IsFailure => !IsSuccess;
+
+    public string Message
+    {
+        get => _message;
+        init => _message = value;
+    }
+
+    public static implicit operator T(Result<T> result) => result.Data;
+
+    /// <summary>
+    /// A bare value converts to a result whose IsSuccess is still false, because this constructor
+    /// sets only Data.
+    /// </summary>
+    public static implicit operator Result<T>(T value) => new(value);
+
+    /// <summary>
+    /// Copies the flag and message but not the data, so Result.Failure("x") becomes a
+    /// Result&lt;int&gt; with Data 0.
+    /// </summary>
+    public static implicit operator Result<T>(Result result) => new(default(T)) { IsSuccess = result.IsSuccess, Message = result.Message };
+
+    public static Result<T> Success(T data) => new(data) { IsSuccess = true };
+
+    public static Result<T> Failure(string message) => new() { Data = default, IsSuccess = false, Message = message };
+
+    public object GetData() => Data;
+}
