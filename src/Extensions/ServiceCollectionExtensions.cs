@@ -51,6 +51,7 @@ public static class ServiceCollectionExtensions
 
     private static void AddAiService(this IServiceCollection services)
     {
+        services.AddHttpClient();
         services.AddSingleton<IOpenAiService, OpenAiService>();
     }
 

@@ -4,6 +4,7 @@
  * status OK. SuggestAsStream passes the raw HTTP response, so the service writes chunks directly
  * and no action result is returned.
  */
+using Dorvatix.AiAssistant.Attributes;
 using Dorvatix.AiAssistant.Authorization;
 using Dorvatix.AiAssistant.Controllers;
 using Dorvatix.AiAssistant.Features.TextSuggestions.Models;
@@ -22,12 +23,14 @@ public class TextSuggestionController : ApiControllerV1Base
 
     [HttpPost("SuggestAsStream")]
     [AuthorizeApiKey]
+    [ValidateInput]
     public Task SuggestAsStream([FromBody] AiSuggestTextRequest request, CancellationToken cancellationToken)
     {
         return _suggestionService.SuggestAsStreamAsync(Response, request, cancellationToken);
     }
     [HttpPost("Suggest")]
     [AuthorizeApiKey]
+    [ValidateInput]
     public async Task<ActionResult<AiSuggestTextResponse>> Suggest([FromBody] AiSuggestTextRequest request, CancellationToken cancellationToken)
     {
         var result = await _suggestionService.SuggestAsync(request, cancellationToken);

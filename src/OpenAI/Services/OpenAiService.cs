@@ -52,9 +52,9 @@ public class OpenAiService : IOpenAiService
         _httpClient = httpClientFactory.CreateClient();
         // The provider paths passed to each request resolve against this base address.
         _httpClient.BaseAddress = new Uri(openAiOtions.ApiBaseUrl);
-        // Any provider type other than OpenAi takes the else branch, which sends the key in an
+        // Any provider type other than OpenAI takes the else branch, which sends the key in an
         // "api-key" header instead of a bearer token.
-        if (openAiOtions.AiProviderType == AiProviderType.OpenAi)
+        if (openAiOtions.AiProviderType == AiProviderType.OpenAI)
         {
             _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", openAiOtions.ApiKey);
 

@@ -28,7 +28,7 @@ public static class AiSuggestTextRequestExtensions
 {
     public static int GetMaxTokens(this AiSuggestTextRequest request, AiModelOptions aiModelOptions)
     {
-        var encoding = Encoding.TryForModel(aiModelOptions.Model);
+        var encoding = TikTokenEncoder.TryCreateForModel(aiModelOptions.Model);
 
         // Without a Tiktoken encoding for the model, two tokens per character are assumed: a limit
         // of 4000 and 100 characters leave 3800.

@@ -1,0 +1,10 @@
+/*
+ * The provider of the OpenAI-compatible service.
+ */
+namespace Dorvatix.AiAssistant.OpenAI;
+
+public enum AiProviderType
+{
+    OpenAI,
+    AzureAI
+}

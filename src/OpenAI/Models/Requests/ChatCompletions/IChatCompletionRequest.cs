@@ -1,0 +1,8 @@
+/*
+ * Marks a chat completion request.
+ */
+namespace Dorvatix.AiAssistant.OpenAI.Models.Requests.ChatCompletions;
+
+public interface IChatCompletionRequest
+{
+}
