@@ -47,10 +47,9 @@ public record Result<T> : IResult
     public static implicit operator T(Result<T> result) => result.Data;
 
     /// <summary>
-    /// A bare value converts to a result whose IsSuccess is still false, because this constructor
-    /// sets only Data.
+    /// A bare value converts to a successful result that holds it.
     /// </summary>
-    public static implicit operator Result<T>(T value) => new(value);
+    public static implicit operator Result<T>(T value) => Success(value);
 
     /// <summary>
     /// Copies the flag and message but not the data, so Result.Failure("x") becomes a

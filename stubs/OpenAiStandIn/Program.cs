@@ -113,7 +113,7 @@ static (int PromptWords, string[] Reply) ReplyToChat(JsonArray messages)
             {
                 if (part["type"]?.GetValue<string>() == "image_url")
                 {
-                    images.Add($"{part["image_url"]?["detail"]?.ToString().ToLowerInvariant() ?? "auto"}-detail image");
+                    images.Add($"{part["image_url"]?["detail"]?.ToString() ?? "auto"}-detail image");
                 }
                 else
                 {

@@ -82,7 +82,7 @@ public class RuleTests
         int value = Result.Success(7);
 
         Assert.Equal((false, true, "broken", 0), (failure.IsSuccess, failure.IsFailure, failure.Message, failure.Data));
-        Assert.Equal((false, 5), (bare.IsSuccess, bare.Data));
+        Assert.Equal((true, 5), (bare.IsSuccess, bare.Data));
         Assert.Equal(7, value);
         Assert.True(Result.Success().IsSuccess);
         Assert.Equal(3, ((IResult)Result<int>.Success(3)).GetData());
