@@ -54,7 +54,7 @@ app.MapPost("/{**path}", async (HttpContext context, string? path) =>
     }
 
     var finishReason = reply.Length > maxTokens ? "length" : "stop";
-    reply = reply.Take(Math.Max(maxTokens, 0)).ToArray();
+    reply = reply.Take(maxTokens).ToArray();
     limits.Take(promptWords + reply.Length, context.Response.Headers);
 
     var id = $"{(isChat ? "chatcmpl" : "cmpl")}-{Guid.NewGuid():N}";
