@@ -249,12 +249,11 @@ public class AiService : IAiService
         };
 
         IAsyncEnumerable<CreateChatCompletionResponse>? response = null;
-        // Only exceptions thrown by the call that creates the stream are caught here; they are
-        // logged and the caller gets an empty sequence. Exceptions raised while iterating are not
-        // caught.
+        // Exceptions thrown by the call that creates the stream, or raised while it is read, are
+        // logged and end the sequence, so the caller gets the chunks received before them.
         try
         {
-            response = _openAiService.CreateChatCompletionAsStreamAsync(createCompletionRequest, cancellationToken);
+            response = LogStreamErrors(_openAiService.CreateChatCompletionAsStreamAsync(createCompletionRequest, cancellationToken));
         }
         catch (Exception e)
         {
@@ -308,6 +307,30 @@ public class AiService : IAiService
     }
 
     /// <summary>
+    /// Relays a service stream; an exception raised while it is read, such as a failed connection,
+    /// is logged and ends the sequence.
+    /// </summary>
+    private async IAsyncEnumerable<T> LogStreamErrors<T>(IAsyncEnumerable<T> stream)
+    {
+        await using var enumerator = stream.GetAsyncEnumerator();
+        while (true)
+        {
+            try
+            {
+                if (!await enumerator.MoveNextAsync())
+                    yield break;
+            }
+            catch (Exception e)
+            {
+                _logger.LogError("An error occurred while connecting to the completions API: {Exception}", e);
+                yield break;
+            }
+
+            yield return enumerator.Current;
+        }
+    }
+
+    /// <summary>
     /// Legacy counterpart of the chat stream, reading each chunk's first choice text; its responses
     /// include no rate-limit data.
     /// </summary>
@@ -324,7 +347,7 @@ public class AiService : IAiService
 
         try
         {
-            response = _openAiService.CreateCompletionAsStreamAsync(createCompletionRequest, cancellationToken);
+            response = LogStreamErrors(_openAiService.CreateCompletionAsStreamAsync(createCompletionRequest, cancellationToken));
         }
         catch (Exception e)
         {

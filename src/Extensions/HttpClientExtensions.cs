@@ -35,7 +35,7 @@ public static class HttpClientExtensions
     {
         // Properties holding their type's default, such as null, 0 or false, are left out of the
         // JSON body entirely.
-        var response = await client.PostAsJsonAsync(uri, requestModel, new JsonSerializerOptions
+        using var response = await client.PostAsJsonAsync(uri, requestModel, new JsonSerializerOptions
         {
             DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingDefault
         }, cancellationToken);

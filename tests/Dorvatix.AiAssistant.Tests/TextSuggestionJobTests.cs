@@ -97,6 +97,11 @@ public class TextSuggestionJobTests : IClassFixture<StandInFixture>
         using var host = _fixture.Host();
 
         Assert.Equal("Suggestion for three streamed words", await StreamAsync(Client(host), new { text = "three streamed words" }));
+
+        // A service that can't be reached is logged and ends the stream empty.
+        using var unreachable = _fixture.Host(new() { ["ApiBaseUrl"] = "http://127.0.0.1:1/" });
+        var response = await Client(unreachable).PostAsJsonAsync(SuggestAsStream, new { text = "hello" });
+        Assert.Equal((HttpStatusCode.OK, ""), (response.StatusCode, await response.Content.ReadAsStringAsync()));
     }
 
     [Fact]

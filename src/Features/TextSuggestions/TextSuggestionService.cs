@@ -30,9 +30,10 @@ public class TextSuggestionService : ITextSuggestionService
                 continue;
             }
 
-            // A writer is created and disposed for each chunk; flushing after every write sends
-            // the text before the next chunk is awaited.
-            await using var writer = new StreamWriter(httpResponse.Body);
+            // A writer is created and disposed for each chunk, leaving the response body open for
+            // the next one; flushing after every write sends the text before the next chunk is
+            // awaited.
+            await using var writer = new StreamWriter(httpResponse.Body, leaveOpen: true);
             await writer.WriteAsync(result.Text);
             await writer.FlushAsync();
         }

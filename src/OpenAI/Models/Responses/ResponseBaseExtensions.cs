@@ -10,6 +10,7 @@ namespace Dorvatix.AiAssistant.OpenAI.Models.Responses
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Net.Http;
 
@@ -92,7 +93,7 @@ namespace Dorvatix.AiAssistant.OpenAI.Models.Responses
             {
                 // Checked first, since splitting 20ms on m would misread it; the suffix is cut off
                 // and 20 is returned as is.
-                return double.TryParse(input[..^2], out var milliseconds) ? milliseconds : null;
+                return double.TryParse(input[..^2], NumberStyles.Float, CultureInfo.InvariantCulture, out var milliseconds) ? milliseconds : null;
             }
 
             // Tokens can have tokens returned in both m and s.
@@ -100,7 +101,7 @@ namespace Dorvatix.AiAssistant.OpenAI.Models.Responses
             var parts = input.Split("m");
             if (parts.Length > 1)
             {
-                if (!double.TryParse(parts[0], out minutes))
+                if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out minutes))
                 {
                     return null;
                 }
@@ -116,7 +117,7 @@ namespace Dorvatix.AiAssistant.OpenAI.Models.Responses
             if (parts.Length > 0)
             {
                 // Convert seconds into ms
-                if (!double.TryParse(parts[0], out seconds))
+                if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
                 {
                     return null;
                 }
