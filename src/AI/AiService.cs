@@ -120,7 +120,7 @@ public class AiService : IAiService
         else
         {
             // Used when the service reports failure without an error body.
-            var errorMessage = result.Error?.Message ?? "An unidentified error occurred from the AI service.";
+            var errorMessage = result.Error?.Message ?? AiAssistantConstants.UnknownErrorMessage;
 
             return new AiSuggestTextResponse
             {
@@ -170,7 +170,7 @@ public class AiService : IAiService
         }
         else
         {
-            var errorMessage = result.Error?.Message ?? "An unidentified error occurred from the AI service.";
+            var errorMessage = result.Error?.Message ?? AiAssistantConstants.UnknownErrorMessage;
 
             return new AiSuggestTextResponse
             {
@@ -283,7 +283,7 @@ public class AiService : IAiService
             }
             else
             {
-                var errorMessage = chunk.Error?.Message ?? "An unidentified error occurred from the AI service.";
+                var errorMessage = chunk.Error?.Message ?? AiAssistantConstants.UnknownErrorMessage;
 
                 // The error message is also placed in Text, so a consumer that only shows text
                 // still sees why the stream failed.
@@ -373,7 +373,7 @@ public class AiService : IAiService
             }
             else
             {
-                var errorMessage = chunk.Error?.Message ?? "An unidentified error occurred from the AI service.";
+                var errorMessage = chunk.Error?.Message ?? AiAssistantConstants.UnknownErrorMessage;
                 yield return new AiSuggestTextResponse
                 {
                     RequestId = request.RequestId,

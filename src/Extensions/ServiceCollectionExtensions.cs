@@ -46,7 +46,7 @@ public static class ServiceCollectionExtensions
     private static void AddAiAssistantOptions(this IServiceCollection services)
     {
         services.AddOptions<DorvatixOptions>()
-            .BindConfiguration("Dorvatix");
+            .BindConfiguration(DorvatixOptions.SectionName);
     }
 
     private static void AddAiService(this IServiceCollection services)
