@@ -45,31 +45,31 @@ public class OpenAiService : IOpenAiService
         IOptions<DorvatixOptions> options,
         IHttpClientFactory httpClientFactory)
     {
-        var openAiOtions = options.Value.AiAssistantOptions.OpenAiOptions;
+        var openAiOptions = options.Value.AiAssistantOptions.OpenAiOptions;
         // Runs before any option is read below, so if it throws, no client is created.
-        openAiOtions.Validate();
+        openAiOptions.Validate();
 
         _httpClient = httpClientFactory.CreateClient();
         // The provider paths passed to each request resolve against this base address.
-        _httpClient.BaseAddress = new Uri(openAiOtions.ApiBaseUrl);
+        _httpClient.BaseAddress = new Uri(openAiOptions.ApiBaseUrl);
         // Any provider type other than OpenAI takes the else branch, which sends the key in an
         // "api-key" header instead of a bearer token.
-        if (openAiOtions.AiProviderType == AiProviderType.OpenAI)
+        if (openAiOptions.AiProviderType == AiProviderType.OpenAI)
         {
-            _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", openAiOtions.ApiKey);
+            _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", openAiOptions.ApiKey);
 
             // The organization header is optional; a null or empty value is not sent.
-            if (!string.IsNullOrEmpty(openAiOtions.OpenAiOrganization))
+            if (!string.IsNullOrEmpty(openAiOptions.OpenAiOrganization))
             {
-                _httpClient.DefaultRequestHeaders.Add("OpenAI-Organization", openAiOtions.OpenAiOrganization);
+                _httpClient.DefaultRequestHeaders.Add("OpenAI-Organization", openAiOptions.OpenAiOrganization);
             }
 
             // Only this provider is given the configured API version.
-            _aiApiProvider = new OpenAiApiProvider(openAiOtions.ApiVersion);
+            _aiApiProvider = new OpenAiApiProvider(openAiOptions.ApiVersion);
         }
         else
         {
-            _httpClient.DefaultRequestHeaders.Add("api-key", openAiOtions.ApiKey);
+            _httpClient.DefaultRequestHeaders.Add("api-key", openAiOptions.ApiKey);
             _aiApiProvider = new AzureAiApiProvider();
         }
     }
