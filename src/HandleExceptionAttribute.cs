@@ -3,6 +3,7 @@
  * the exception message. Before setting that result, it logs the exception through a logger
  * resolved from the request's services.
  */
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,11 +15,9 @@ public class HandleExceptionAttribute : ExceptionFilterAttribute
 {
     public override void OnException(ExceptionContext context)
     {
-        ObjectResult result = new ObjectResult(context.Exception.Message) { StatusCode = 500 };
-
         context.HttpContext.RequestServices.GetRequiredService<ILogger<HandleExceptionAttribute>>()
             .LogError("An error occurred while executing the request: {Exception}", context.Exception);
 
-        context.Result = result;
+        context.Result = new ObjectResult(context.Exception.Message) { StatusCode = StatusCodes.Status500InternalServerError };
     }
 }
