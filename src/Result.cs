@@ -18,31 +18,20 @@ public record Result : Result<object>
 
 public record Result<T> : IResult
 {
-    private readonly T _data;
-    private readonly string _message;
-
     public Result()
     {
     }
 
     public Result(T data) => Data = data;
 
-    public T Data
-    {
-        get => _data;
-        init => _data = value;
-    }
+    public T Data { get; init; }
 
     public bool IsSuccess { get; init; }
 
     [JsonIgnore]
     public bool IsFailure => !IsSuccess;
 
-    public string Message
-    {
-        get => _message;
-        init => _message = value;
-    }
+    public string Message { get; init; }
 
     public static implicit operator T(Result<T> result) => result.Data;
 
