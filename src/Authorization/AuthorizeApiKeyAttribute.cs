@@ -18,7 +18,7 @@ public class AuthorizeApiKeyAttribute : Attribute, IAsyncAuthorizationFilter
     public async Task OnAuthorizationAsync(AuthorizationFilterContext context)
     {
         var request = context.HttpContext.Request;
-        var apiKey = request.Headers[AiAssistantConstants.ApiKeyHeader].FirstOrDefault();
+        var apiKey = request.Headers["x-api-key"].FirstOrDefault();
 
         if (string.IsNullOrEmpty(apiKey))
         {
@@ -48,7 +48,7 @@ public class AuthorizeApiKeyAttribute : Attribute, IAsyncAuthorizationFilter
             }
 
             // TryAdd keeps any value already stored under this key.
-            context.HttpContext.Items.TryAdd(AiAssistantConstants.SubscriptionKey, subscription);
+            context.HttpContext.Items.TryAdd("Subscription", subscription);
         }
         catch
         {
